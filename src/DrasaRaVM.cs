@@ -243,7 +243,7 @@ namespace DalviTra
             if (!string.IsNullOrEmpty(lastPhone))
             {
                 Account.Text = lastPhone;
-                SelectAccount = AccountDataItem.FirstOrDefault(e => e.account == lastPhone);
+                SelectAccount = AccountDataItem?.FirstOrDefault(e => e.account == lastPhone);
                 if (ConfigParam.Get("last-remember") == "1")
                 {
                     IfRememberPassword = true;

@@ -101,6 +101,12 @@ namespace DalviTra.Tests
             Assert.Equal("13800000002", vm.Account.Text);
             Assert.Equal("", vm.Password.Text);
             Assert.False(vm.IfRememberPassword);
+
+            // A saved account list that can't be read leaves no account pool; the account is restored all the same.
+            ConfigParam.Set("account-array", "not json");
+            DrasaRaVM unreadable = new DrasaRaVM();
+            unreadable.ResetAccountAndPassword();
+            Assert.Equal("13800000002", unreadable.Account.Text);
         }
 
         [Fact]
