@@ -7,6 +7,7 @@ namespace DalviTra
     using System.Windows.Controls;
     using System.Windows.Media;
     using GalaSoft.MvvmLight.Command;
+    using Newtonsoft.Json;
 
     /// <summary>
     /// 登录页面VM
@@ -232,7 +233,7 @@ namespace DalviTra
             {
                 try
                 {
-                    AccountDataItem = new ObservableCollection<AccountArray>(NewtonJson.DeserializeObject<List<AccountArray>>(data));
+                    AccountDataItem = new ObservableCollection<AccountArray>(JsonConvert.DeserializeObject<List<AccountArray>>(data));
                 }
                 catch
                 {
@@ -478,7 +479,7 @@ namespace DalviTra
                    {
                        try
                        {
-                           accounts = NewtonJson.DeserializeObject<List<AccountArray>>(data);
+                           accounts = JsonConvert.DeserializeObject<List<AccountArray>>(data);
                        }
                        catch { }
                    }
@@ -500,7 +501,7 @@ namespace DalviTra
                        _data.password = IfRememberPassword ? DataHelper.AesEncrypt(userPass, GlobalConfig.AESKey) : "";
                    }
 
-                   ConfigParam.Set("account-array", NewtonJson.SerializeObject(accounts));
+                   ConfigParam.Set("account-array", JsonConvert.SerializeObject(accounts));
 
                    //调用接口
                    GetUserInfo((user, isDone) =>
