@@ -16,11 +16,11 @@ namespace DalviTra
         /// </summary>
         private List<ContentControl> TabElementList;
 
-        /// <param name="obj">the target object.</param>
-        private void InitElementList(params ContentControl[] obj)
+        /// <param name="elements">the elements, in Tab order.</param>
+        private void InitElementList(params ContentControl[] elements)
         {
 
-            TabElementList = new List<ContentControl>(obj);
+            TabElementList = new List<ContentControl>(elements);
             // Each TabKeyEvent message moves focus one step. With account and password this gives
             // account, password, account, and so on.
             MessengerHelper.Register(this, LoginEvents.TabKeyEvent, delegate(MsgBase msg)
@@ -65,7 +65,7 @@ namespace DalviTra
             bool result = false;
             if (element is ComboBoxWithHeader)
             {
-                result = (element as ComboBoxWithHeader).IsFocused;
+                result = element.IsFocused;
             }
             else if (element is TextBoxWithHint)
             {
@@ -77,11 +77,11 @@ namespace DalviTra
             }
             else if (element is Button)
             {
-                result = (element as Button).IsFocused;
+                result = element.IsFocused;
             }
             else if (element is CheckBox)
             {
-                result = (element as CheckBox).IsFocused;
+                result = element.IsFocused;
             }
 
             return result;
@@ -91,7 +91,7 @@ namespace DalviTra
         {
             if (element is ComboBoxWithHeader)
             {
-                (element as ComboBoxWithHeader).Focus();
+                element.Focus();
             }
             else if (element is TextBoxWithHint)
             {
@@ -103,11 +103,11 @@ namespace DalviTra
             }
             else if (element is Button)
             {
-                (element as Button).Focus();
+                element.Focus();
             }
             else if (element is CheckBox)
             {
-                (element as CheckBox).Focus();
+                element.Focus();
             }
         }
 
