@@ -1,7 +1,6 @@
 using System.ComponentModel.Composition;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Controls;
-using global::DalviTra;
 
 namespace DalviTra
 {
@@ -23,13 +22,13 @@ namespace DalviTra
             UserControl target;
             // The view is held weakly. While it is alive the same instance is returned; once it
             // has been collected, a new one is built and cached.
-            if (((this.weakView != null) && (this.weakView.Target != null)) && ((target = this.weakView.Target as UserControl) != null))
+            if (this.weakView != null && (target = this.weakView.Target as UserControl) != null)
             {
                 return target;
             }
-            DrasaRaContainerView ap = new DrasaRaContainerView();
-            this.weakView = new System.WeakReference(ap);
-            return ap;
+            DrasaRaContainerView view = new DrasaRaContainerView();
+            this.weakView = new System.WeakReference(view);
+            return view;
         }
 
         public UserControl GetSubPage(string subKey)
